@@ -157,7 +157,7 @@ namespace LaserDotter
                             // check it hasn't been added already
 
                             
-                            foreach (ToolStripButton tsb in tsmain.Items)
+                            foreach (ToolStripButton tsb in tsmain.Items.OfType<ToolStripButton>())
                             {
 
                                 // The tooltip marks our button, so a second Load adds no

@@ -735,16 +735,16 @@ namespace LaserDotter
 
                     }
 
-                    // The point's |Z| is the outer size of its rings; a Z of 0 gives no rings.
+                    // The point's |Z| is the outer size of its rings; |Z| <= width gives no rings.
                     // Ring diameters run efocus − width, shrinking by 2 × stepover until efocus is
                     // no more than the width. For Z -1, width 0.2 and step 0.2 that gives rings of
                     // 0.8 and 0.4.
                     double depth = Math.Abs(pt.Z);
                     double efocus = depth;
 
-                    if (depth > 0)  // override settings for pt z
+                    if (depth > toolDia)  // override settings for pt z
                     {
-                        // A do-while, so any positive depth yields at least one circle.
+                        // A do-while, so any depth over the width yields at least one circle.
                         do
                         {
                             Polyline laserpoly = new Polyline();
@@ -809,7 +809,7 @@ namespace LaserDotter
 
                  double efocus = depth;
 
-                if (depth  > 0)   // override settings for pt z
+                if (depth  > toolDia)   // override settings for pt z
 
                 {
                     do
@@ -855,7 +855,7 @@ namespace LaserDotter
                 double efocus = depth;
 
 
-                if (depth > 0)  // override settings for pt z
+                if (depth > toolDia)  // override settings for pt z
 
                 {
                         do

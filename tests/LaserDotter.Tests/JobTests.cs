@@ -28,7 +28,11 @@ namespace LaserDotterTests
         [Fact]
         public void LoadAddsMenusAndOneToolbarButton()
         {
-            CamBamUI ui = Host.Start(Host.Drawing());
+            CamBamUI ui = new CamBamUI(Host.Drawing(), Host.Path);
+            CAMToolStrip toolbar = ThisApplication.TopWindow.Controls.OfType<ToolStripContainer>().Single()
+                .TopToolStripPanel.Controls.OfType<CAMToolStrip>().Single();
+            toolbar.Items.Add(new ToolStripSeparator());
+            LaserDotter.LaserDotter.InitPlugin(ui);
             Assert.Contains(typeof(MOPLaserDotter), CADFile.ExtraTypes);
 
             ToolStripItemCollection machining = ui.Menus.mnuMachining.DropDownItems;
@@ -40,9 +44,8 @@ namespace LaserDotterTests
             Assert.Equal("LaserDotter-About", ui.Menus.mnuPlugins.DropDownItems.Cast<ToolStripItem>().Last().Text);
 
             Host.RaiseLoad();
-            CAMToolStrip toolbar = ThisApplication.TopWindow.Controls.OfType<ToolStripContainer>().Single()
-                .TopToolStripPanel.Controls.OfType<CAMToolStrip>().Single();
-            Assert.Equal("LaserDotter", toolbar.Items.Cast<ToolStripItem>().Single().ToolTipText);
+            Host.RaiseLoad();
+            Assert.Equal("LaserDotter", toolbar.Items.OfType<ToolStripButton>().Single().ToolTipText);
         }
 
         [Fact]
@@ -114,7 +117,7 @@ namespace LaserDotterTests
         [Fact]
         public void GenerateMakesRingsAroundPointsAndLogsTheEstimate()
         {
-            PointList points = Host.Points(1, -1, 0);
+            PointList points = Host.Points(1, -1, 0, -0.1);
             MOPLaserDotter op = Host.Insert(Host.Start(Host.Drawing(points)), points);
             op.OptimisationMode = new CBValue<OptimisationModes>(OptimisationModes.Simple);
 
