@@ -264,7 +264,6 @@ namespace LaserDotter
 
             /* apply any transformations */
 
-            int count = 0;
             // Each transform is baked into the geometry and reset to identity, so toolpaths see
             // final coordinates. The first unsupported entity aborts the insert, but entities
             // before it stay transformed.
@@ -276,7 +275,7 @@ namespace LaserDotter
                 {
                     PointList pl = (PointList)item;
 
-                    pl.ApplyTransformation(); ;
+                    pl.ApplyTransformation();
 
                     pl.Transform = Matrix4x4F.Identity;
                 }
@@ -286,7 +285,7 @@ namespace LaserDotter
                 {
                     Polyline pl = (Polyline)item;
 
-                    pl.ApplyTransformation(); ;
+                    pl.ApplyTransformation();
 
                     pl.Transform = Matrix4x4F.Identity;
                 }
@@ -295,7 +294,7 @@ namespace LaserDotter
                 {
                     Circle pl = (Circle)item;
 
-                    pl.ApplyTransformation(); ;
+                    pl.ApplyTransformation();
 
                     pl.Transform = Matrix4x4F.Identity;
                 }
@@ -311,9 +310,6 @@ namespace LaserDotter
 
                     return;
                 }
-
-
-                ++count;
             }
 
             /* so its a valid selection */

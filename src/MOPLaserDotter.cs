@@ -188,7 +188,7 @@ namespace LaserDotter
                 {
                     dotMode.SetCache(false);
 
-                    dotMode.Value = dotMode.Cached; ;
+                    dotMode.Value = dotMode.Cached;
                 }
 
                 SetDirty();
@@ -445,12 +445,6 @@ namespace LaserDotter
                     double timeEstimate = rapid / (Params.machineRapid * Params.unitsScale)
                                   + distance / CutFeedrate.Cached;
 
-                    int hours = (int)(timeEstimate / 60);
-
-                    int minutes = (int)(timeEstimate % 60);
-
-                    int seconds = (int)(timeEstimate % 3600);
-
                     TimeSpan t = TimeSpan.FromMinutes(timeEstimate);
 
 
@@ -604,7 +598,7 @@ namespace LaserDotter
                     {
                         PointList p = (PointList)obj;
 
-                        p.ApplyTransformation(); ;
+                        p.ApplyTransformation();
 
                         p.Transform = Matrix4x4F.Identity;
                     }
@@ -614,7 +608,7 @@ namespace LaserDotter
                     {
                         Polyline p = (Polyline)obj;
 
-                        p.ApplyTransformation(); ;
+                        p.ApplyTransformation();
 
                         p.Transform = Matrix4x4F.Identity;
                     }
@@ -624,7 +618,7 @@ namespace LaserDotter
                     {
                         Circle p = (Circle)obj;
 
-                        p.ApplyTransformation(); ;
+                        p.ApplyTransformation();
 
                         p.Transform = Matrix4x4F.Identity;
                     }
@@ -660,10 +654,6 @@ namespace LaserDotter
 
             int polyid = -1;
 
-            //  evaluate
-
-            double s1 = 1.0;
-
             // Read the cached values once, so every ring of this entity uses the same settings.
             double toolDia = LaserWidth.Cached;
 
@@ -698,9 +688,6 @@ namespace LaserDotter
 
           
 
-            int toolpath_count = 0;
-            double totaltoollength = 0;
-            int laserStepovers = 0;
            
 
             /* check the type of object selected */
@@ -729,8 +716,6 @@ namespace LaserDotter
                               dot.Direction, Point3F.Undefined,
                                0);
 
-
-                        ++toolpath_count;
                         continue;
 
                     }
@@ -747,14 +732,13 @@ namespace LaserDotter
                         // A do-while, so any depth over the width yields at least one circle.
                         do
                         {
-                            Polyline laserpoly = new Polyline();
                             Circle c  = new Circle();
                             c.Diameter = efocus - toolDia;
                        
                             // Rings are centred on the point in XY but placed at TargetDepth.
                             c.Center = new Point3F(pt.X,pt.Y,targetDepth);
 
-                            laserpoly = c.ToPolyline();
+                            Polyline laserpoly = c.ToPolyline();
 
                             /* add to */
 
@@ -767,7 +751,6 @@ namespace LaserDotter
 
                     }
 
-                    ++toolpath_count;
 
 
 
@@ -782,7 +765,6 @@ namespace LaserDotter
                 // Polylines get rings around their centroid, starting from the mean of the
                 // bounding box width and height.
                 Point3F pt =
-              (Point3F)
                ((Polyline)item).
                GetCentroid();
 
@@ -814,14 +796,12 @@ namespace LaserDotter
                 {
                     do
                     {
-                        Polyline laserpoly = new Polyline();
-
                         Circle c = new Circle();
                         c.Diameter = efocus - toolDia;
 
                         c.Center = new Point3F(centrex, centrey, targetDepth);
 
-                        laserpoly = c.ToPolyline();
+                        Polyline laserpoly = c.ToPolyline();
 
                         /* add to */
 
@@ -834,7 +814,6 @@ namespace LaserDotter
 
                 }
 
-                ++toolpath_count;
 
 
 
@@ -860,14 +839,12 @@ namespace LaserDotter
                 {
                         do
                         {
-                            Polyline laserpoly = new Polyline();
-
                          Circle c = new Circle();
                          c.Diameter = efocus - toolDia;
 
                          c.Center = new Point3F(centrex, centrey, targetDepth);
 
-                        laserpoly = c.ToPolyline();
+                        Polyline laserpoly = c.ToPolyline();
                         /* add to */
 
                         tseq.Add(entityid, subpolyid,
@@ -880,7 +857,6 @@ namespace LaserDotter
 
                 }
 
-                ++toolpath_count;
 
 
 
