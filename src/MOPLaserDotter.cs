@@ -166,7 +166,7 @@ namespace LaserDotter
         [
            DisplayName("Dot Mode"),
            Description("Set Dot Mode"),
-           DefaultValue(false),
+           DefaultValue(Params.DEFAULT_DOT_MODE),
            Category("Options")
         ]
 
@@ -186,7 +186,7 @@ namespace LaserDotter
                 if (dotMode.IsDefault)
 
                 {
-                    dotMode.SetCache(false);
+                    dotMode.SetCache(Params.DEFAULT_DOT_MODE);
 
                     dotMode.Value = dotMode.Cached;
                 }
@@ -212,7 +212,7 @@ namespace LaserDotter
 
         [DisplayName("Step Over"),
             Description("Step over for laser"),
-            DefaultValue(1.0),
+            DefaultValue(Params.DEFAULT_STEP_OVER),
             Category("Step Over")
 
 
@@ -247,7 +247,7 @@ namespace LaserDotter
                 {
                     // The default factor 1.0 is not unit-scaled, because step-over is a multiple
                     // of the laser width, not a length.
-                    stepOver.SetCache(1.0);
+                    stepOver.SetCache(Params.DEFAULT_STEP_OVER);
                     stepOver.Value = stepOver.Cached;
                 }
 
@@ -269,7 +269,7 @@ namespace LaserDotter
 
         [DisplayName("Target Depth"),
             Description("Target Depth for laser"),
-            DefaultValue(-0.1),
+            DefaultValue(Params.DEFAULT_TARGET_DEPTH),
             Category("Cutting Depth")]
 
         public CBValue<double> TargetDepth
@@ -299,7 +299,7 @@ namespace LaserDotter
                 {
                     // -0.1 is in millimetres, scaled to drawing units. In inches that is -0.1 ×
                     // 0.03937 ≈ -0.0039.
-                    targetDepth.SetCache(-0.1 * Params.unitsScale);
+                    targetDepth.SetCache(Params.DEFAULT_TARGET_DEPTH * Params.unitsScale);
                     targetDepth.Value = targetDepth.Cached;
                 }
 
@@ -320,7 +320,7 @@ namespace LaserDotter
 
         [DisplayName("Laser Width"),
             Description("Width of laser path"),
-            DefaultValue(0.2),
+            DefaultValue(Params.DEFAULT_LASER_WIDTH),
             Category("Tool")
 
             ]
@@ -352,7 +352,7 @@ namespace LaserDotter
 
                 {
                     // 0.2 mm in drawing units, e.g. 0.2 × 0.03937 ≈ 0.0079 in, or 0.02 cm.
-                    laserWidth.SetCache(0.2 * Params.unitsScale);
+                    laserWidth.SetCache(Params.DEFAULT_LASER_WIDTH * Params.unitsScale);
                     laserWidth.Value = laserWidth.Cached;
                 }
 
@@ -667,7 +667,7 @@ namespace LaserDotter
             // continues with 0.2.
             if (toolDia <= 0)
             {
-                toolDia = 0.2;
+                toolDia = Params.DEFAULT_LASER_WIDTH;
                 MessageBox.Show("Laser Width must be > 0.0, it has been set to: " + toolDia);
             }
             // The factor times the width gives the ring spacing. With factor 1 and width 0.2 the
