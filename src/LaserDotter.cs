@@ -292,11 +292,11 @@ namespace LaserDotter
                 else if (item is Circle)
 
                 {
-                    Circle pl = (Circle)item;
+                    Circle c = (Circle)item;
 
-                    pl.ApplyTransformation();
+                    c.ApplyTransformation();
 
-                    pl.Transform = Matrix4x4F.Identity;
+                    c.Transform = Matrix4x4F.Identity;
                 }
 
                 else

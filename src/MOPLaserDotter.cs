@@ -43,7 +43,7 @@ namespace LaserDotter
 
         /********************* Stored values  *********************************/
 
-        // these are saved automatically in the .c2d file
+        // these are saved automatically in the .cb file
 
         /* don't forget to setup the values in the copy constructor below */
 
@@ -60,7 +60,7 @@ namespace LaserDotter
 
         CBValue<bool> dotMode;
 
-        /* logger variable - not serialized in .c2d - */
+        /* logger variable - not serialized in .cb - */
 
 
         [NonSerialized]
@@ -553,18 +553,18 @@ namespace LaserDotter
 
         private ShapeList CreateShapeList()
         {
-            ShapeList toolannex = new ShapeList();
-            toolannex.CloneEntities = true;
-            toolannex.ApplyTransformations = true;
+            ShapeList shapeList = new ShapeList();
+            shapeList.CloneEntities = true;
+            shapeList.ApplyTransformations = true;
 
 
             foreach (int id in PrimitiveIds)
             {
   
-                toolannex.AddEntity(_CADFile, id);
+                shapeList.AddEntity(_CADFile, id);
             }
 
-            return toolannex;
+            return shapeList;
         }
 
         /// <summary>
@@ -783,11 +783,11 @@ namespace LaserDotter
 
                 // A 4 × 2 box gives (4 + 2) / 2 = 3, so with width 0.2 the first ring's diameter
                 // is 2.8.
-                double radius = 
+                double meanSize = 
                     ((max.X - min.X) + 
                     (max.Y - min.Y)) / 2;
 
-                double depth = Math.Abs(radius);
+                double depth = Math.Abs(meanSize);
 
                  double efocus = depth;
 
@@ -827,9 +827,9 @@ namespace LaserDotter
 
                 // Circles start from their own diameter, so the outer ring is one width smaller. A
                 // diameter of 2 with width 0.2 gives 1.8.
-                double radius = ((Circle)item).Diameter;
+                double diameter = ((Circle)item).Diameter;
 
-                double depth = Math.Abs(radius);
+                double depth = Math.Abs(diameter);
 
                 double efocus = depth;
 

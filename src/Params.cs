@@ -18,7 +18,7 @@ namespace LaserDotter
         public static String Version = "1.2.0";
         public static String about = "LaserDotter plugin for CamBam";
 
-        /*************************** Logger leves  *********************************/
+        /*************************** Logger levels  *********************************/
 
         public static int ERROR = 0 ;
 
