@@ -25,7 +25,7 @@ namespace LaserDotterTests
         {
             MOPLaserDotter op = Generate(Host.Box(1, 4, 2), OptimisationModes.Simple);
 
-            Assert.Equal(new[] { 2.8, 2.4, 2.0, 1.6, 1.2, 0.8, 0.4 }, JobTests.Diameters(op).Take(7));
+            Assert.Equal(new[] { 2.8, 2.4, 2.0, 1.6, 1.2, 0.8, 0.4 }, PluginTests.Diameters(op).Take(7));
             Polyline first = op.Toolpaths2.Toolpaths[0].Toolpath;
             Assert.Equal(2 + 1.4, first.Points[0].X, 6);
             Assert.Equal(1, first.Points[0].Y, 6);
@@ -36,7 +36,7 @@ namespace LaserDotterTests
         {
             MOPLaserDotter op = Generate(new Circle { ID = 1, Diameter = 2 }, OptimisationModes.Simple);
 
-            Assert.Equal(new[] { 1.8, 1.4, 1.0, 0.6, 0.2 }, JobTests.Diameters(op));
+            Assert.Equal(new[] { 1.8, 1.4, 1.0, 0.6, 0.2 }, PluginTests.Diameters(op));
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, op.Toolpaths2.CutOrder);
         }
 

@@ -12,8 +12,8 @@ using Xunit;
 
 namespace LaserDotterTests
 {
-    /// <summary>One test for each job, through the plug-in as the host starts it.</summary>
-    public class JobTests
+    /// <summary>One test for each use of the plug-in, started as the host starts it.</summary>
+    public class PluginTests
     {
         internal static double[] Diameters(MOPLaserDotter op)
         {
