@@ -28,11 +28,7 @@ namespace LaserDotterTests
         [Fact]
         public void LoadAddsMenusAndOneToolbarButton()
         {
-            CamBamUI ui = new CamBamUI(Host.Drawing(), Host.Path);
-            CAMToolStrip toolbar = ThisApplication.TopWindow.Controls.OfType<ToolStripContainer>().Single()
-                .TopToolStripPanel.Controls.OfType<CAMToolStrip>().Single();
-            toolbar.Items.Add(new ToolStripSeparator());
-            LaserDotter.LaserDotter.InitPlugin(ui);
+            CamBamUI ui = Host.Start(Host.Drawing());
             Assert.Contains(typeof(MOPLaserDotter), CADFile.ExtraTypes);
 
             ToolStripItemCollection machining = ui.Menus.mnuMachining.DropDownItems;
@@ -43,7 +39,9 @@ namespace LaserDotterTests
             Assert.Equal("LaserDotter", machine.DropDownItems[1].Text);
             Assert.Equal("LaserDotter-About", ui.Menus.mnuPlugins.DropDownItems.Cast<ToolStripItem>().Last().Text);
 
-            Host.RaiseLoad();
+            CAMToolStrip toolbar = ThisApplication.TopWindow.Controls.OfType<ToolStripContainer>().Single()
+                .TopToolStripPanel.Controls.OfType<CAMToolStrip>().Single();
+            toolbar.Items.Insert(0, new ToolStripSeparator());
             Host.RaiseLoad();
             Assert.Equal("LaserDotter", toolbar.Items.OfType<ToolStripButton>().Single().ToolTipText);
         }
